@@ -12,7 +12,7 @@ using IISOle;
 
 namespace IISConfig
 {
-    class ClIisMIME
+    public class ClIisMIME
     {
         /// <summary>
         /// 读取指定的虚拟目录
