@@ -1,10 +1,11 @@
 /*
  * Declares Unicode, sequentially laid-out structures for group names, group details, group member
  * domains and user account details. It also declares ClFuncs, a set of Win32 imports plus a shell
- * helper. The imports switch WOW64 file-system redirection off and back on, read the last error
- * code, and open, create, write, close and delete registry keys and values, including switching
- * registry reflection. DoCommand runs one command line in a hidden cmd.exe and echoes what it
- * printed; EnableFrameWork uses it to enable each extension file it picks.
+ * helper. The imports switch WOW64 file-system redirection off and back on, and open, create,
+ * write, close and delete registry keys and values, including switching registry reflection;
+ * GetLastError reads the error code that the last of them left. DoCommand runs one command line
+ * in a hidden cmd.exe and echoes what it printed; EnableFrameWork uses it to enable each extension
+ * file it picks.
  */
 using System;
 using System.Runtime.InteropServices;
@@ -112,10 +113,10 @@ class ClFuncs
     public static extern bool Wow64RevertWow64FsRedirection(IntPtr ptr);
 
     /// <summary>
-    /// Returns the calling thread's last Win32 error as an unsigned code.
+    /// Returns, as an unsigned code, the Win32 error that the runtime kept from the last import
+    /// called here.
     /// </summary>
-    [DllImport("Kernel32.dll", SetLastError = true,CharSet = CharSet.Auto,EntryPoint="GetLastError")]
-    public static extern UInt32 GetLastError();
+    public static UInt32 GetLastError() { return (UInt32)Marshal.GetLastWin32Error(); }
 
     /// <summary>
     /// Returns a Win32 status where 0 means success; the handle given back through phkResult stays
@@ -135,7 +136,7 @@ class ClFuncs
     /// 32-bit value and returns the final native argument, the disposition, through phkResult2.
     /// </summary>
     [DllImport("Advapi32.dll",  SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegCreateKeyEx")]
-    public static extern UInt32 RegCreateKeyEx(UIntPtr hKey, string strSubKey, UInt32 ulReserved, object oClass, UInt32 uOptions, UInt32 uSamDesired, object oSec, UIntPtr phkResult, object phkResult2);
+    public static extern UInt32 RegCreateKeyEx(UIntPtr hKey, string strSubKey, UInt32 ulReserved, string oClass, UInt32 uOptions, UInt32 uSamDesired, IntPtr oSec, out UIntPtr phkResult, IntPtr phkResult2);
     //Windows 2000/XP/2003/Vista/Windows 7 定义:
     //LONG RegCreateKeyEx(
     //  __in          HKEY hKey,
@@ -149,7 +150,7 @@ class ClFuncs
     //  __out         LPDWORD lpdwDisposition
     //);
     [DllImport("Advapi32.dll", SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegCreateKeyEx")]
-    public static extern UInt32 RegCreateKeyEx(UInt32 hKey, string strSubKey, UInt32 ulReserved, object oClass, UInt32 uOptions, UInt32 uSamDesired, object oSec, UIntPtr phkResult, out UInt32 phkResult2);
+    public static extern UInt32 RegCreateKeyEx(UInt32 hKey, string strSubKey, UInt32 ulReserved, string oClass, UInt32 uOptions, UInt32 uSamDesired, IntPtr oSec, out UIntPtr phkResult, out UInt32 phkResult2);
     /// <summary>
     /// Closes a handle from the open or create calls here.
     /// </summary>

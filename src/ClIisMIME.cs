@@ -21,10 +21,12 @@ namespace IISConfig
         {
             string adPath = "IIS://localhost/W3SVC";
             DirectoryEntry rootFolder = new DirectoryEntry(adPath);
+            using (rootFolder)
             foreach (DirectoryEntry e in rootFolder.Children)
             {
                 // Each site is probed by path; a site without the directory makes SchemaClassName
                 // throw, which is swallowed so the search goes on.
+                using (e)
                 if (e.SchemaClassName == "IIsWebServer")
                 {
                     string strLocPath = adPath + "/" + e.Name + "/ROOT/" + virtualName;
@@ -38,6 +40,7 @@ namespace IISConfig
                     }
                     catch
                     { ;}
+                    vd.Dispose();
                 }
             }
             return null;
@@ -54,12 +57,15 @@ namespace IISConfig
             {//此处不需要判断是否是网站，如果根网站已经配置了MIME，则实际虚拟目录也会起作用的
                 string adPath = "IIS://localhost/W3SVC";
                 DirectoryEntry rootFolder = new DirectoryEntry(adPath);
+                using (rootFolder)
                 foreach (DirectoryEntry e in rootFolder.Children)
                 {
+                    using (e)
                     if (e.SchemaClassName == "IIsWebServer")
                     {
                         string strLocPath = adPath + "/" + e.Name + "/ROOT/" + v_strVir;
                         DirectoryEntry vd = new DirectoryEntry(strLocPath);
+                        using (vd)
                         try
                         {
                             if (vd.SchemaClassName == "IIsWebVirtualDir")
@@ -68,6 +74,7 @@ namespace IISConfig
                                 strLocPath = adPath + "/" + e.Name + "/ROOT";
                                 DirectoryEntry deParent = new DirectoryEntry(strLocPath);
                                 PropertyValueCollection theMimeMapping = deParent.Properties["MimeMap"];
+                                using (deParent)
                                 foreach (object n in theMimeMapping)
                                 {
                                     IISMimeType m = (IISMimeType)n;
@@ -140,9 +147,11 @@ namespace IISConfig
                 }
                 catch
                 {
+                    vd.Dispose();
                     return false;
                 }
             }
+            vd.Dispose();
             return true;
         }
     }

@@ -72,6 +72,7 @@ namespace IISConfig
                 RegistryKey regVersion = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\INetStp", false);
 
                 string strVersion = regVersion.GetValue("VersionString", "").ToString();
+                regVersion.Close();
                 Console.WriteLine(strVersion);
                 // Drops the first eight characters and parses the rest with the invariant culture;
                 // for a value such as "Version 7.5" this leaves "7.5", parsed to 7.5, which lies

@@ -17,7 +17,7 @@ using IISOle;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         private readonly string path;
         private readonly string location;
@@ -61,6 +61,14 @@ namespace System.DirectoryServices
                         yield return new DirectoryEntry(path.TrimEnd('/') + keyLocation.Substring(nameStart));
                 }
             }
+        }
+
+        /// <summary>
+        /// Drops the cached values; the entry holds no handle to release.
+        /// </summary>
+        public void Dispose()
+        {
+            properties = null;
         }
 
         public void CommitChanges()
