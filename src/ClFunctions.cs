@@ -163,16 +163,16 @@ class ClFuncs
     /// above.
     /// </summary>
     [DllImport("Advapi32.dll",  SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegDisableReflectionKey")]
-    public static extern Int64 RegDisableReflectionKey(UIntPtr hKey);
+    public static extern UInt32 RegDisableReflectionKey(UIntPtr hKey);
     [DllImport("Advapi32.dll",  SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegEnableReflectionKey")]
-    public static extern Int64 RegEnableReflectionKey(UIntPtr hKey);
+    public static extern UInt32 RegEnableReflectionKey(UIntPtr hKey);
 
     /// <summary>
     /// Opens the subkey if it exists, otherwise creates it, and hands the handle back through
     /// phkResult.
     /// </summary>
     [DllImport("Advapi32.dll", SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegCreateKey")]
-    public static extern Int64 RegCreateKey(UIntPtr hKey,string strSubKey,out UIntPtr phkResult);
+    public static extern UInt32 RegCreateKey(UIntPtr hKey,string strSubKey,out UIntPtr phkResult);
 
     /// <summary>
     /// 执行CMD命令
