@@ -28,7 +28,7 @@ namespace IISConfig
             string ACCESS_STRING = "IIS://LOCALHOST/W3SVC/INFO";
             DirectoryEntry deRoot = null;
             // The starting 5 never reaches the switch, because a failed read returns early.
-            int intADsPathCount = 5;
+            int intMajorVersion = 5;
 
             try
             {
@@ -43,7 +43,7 @@ namespace IISConfig
             // Int32, lands in the catch and is reported as IIS5.
             try
             {
-                intADsPathCount = (Int32)deRoot.Properties["MajorIISVersionNumber"].Value;
+                intMajorVersion = (Int32)deRoot.Properties["MajorIISVersionNumber"].Value;
             }
             catch
             {
@@ -52,7 +52,7 @@ namespace IISConfig
 
             // Only 6 maps to IIS6; 7 and every other major number come back as IIS7, so this
             // method never yields IIS75 or IIS8.
-            switch (intADsPathCount)
+            switch (intMajorVersion)
             {
                 case 6:
                     return WebServerTypes.IIS6;
@@ -216,10 +216,10 @@ namespace IISConfig
                 process.WaitForExit();
                 process.Close();
 
-                XmlDocument xmlSites = GetAppcmdXmlFromString(strResult);
+                XmlDocument xmlPools = GetAppcmdXmlFromString(strResult);
                 // The first pool listed is taken as the default; an empty list throws and yields
                 // an empty string.
-                return (xmlSites.ChildNodes[0].ChildNodes[0].Attributes["apppool.name"].Value ?? "");
+                return (xmlPools.ChildNodes[0].ChildNodes[0].Attributes["apppool.name"].Value ?? "");
             }
             catch (System.Exception err)
             {
