@@ -123,20 +123,20 @@ class ClFuncs
     /// open until it is passed to RegCloseKey.
     /// </summary>
     [DllImport("Advapi32.dll",  SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegOpenKeyEx")]
-    public static extern UInt32 RegOpenKeyEx( UIntPtr hKey, string lpSubKey, UInt32 ulOptions, UInt32 uType, out UIntPtr phkResult);
+    public static extern UInt32 RegOpenKeyEx( UIntPtr hKey, string lpSubKey, UInt32 ulOptions, UInt32 uSamDesired, out UIntPtr phkResult);
     /// <summary>
-    /// The second argument is the value name, and uResultSize is the data size in bytes including
-    /// the terminating null. With Unicode marshalling, "abc" takes (3 + 1) * 2 = 8.
+    /// uDataSize is the size of strValue in bytes including the terminating null. With Unicode
+    /// marshalling, "abc" takes (3 + 1) * 2 = 8.
     /// </summary>
     [DllImport("Advapi32.dll",  SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegSetValueEx")]
-    public static extern UInt32 RegSetValueEx( UIntPtr hKey,string strSubKey, uint ulOptions, UInt32 uType, string strValue, uint uResultSize);
+    public static extern UInt32 RegSetValueEx( UIntPtr hKey,string strValueName, uint ulReserved, UInt32 uType, string strValue, uint uDataSize);
 
     /// <summary>
     /// Both RegCreateKeyEx overloads bind the same export; the second takes the root key as a
-    /// 32-bit value and returns the final native argument, the disposition, through phkResult2.
+    /// 32-bit value and returns the disposition through lpdwDisposition.
     /// </summary>
     [DllImport("Advapi32.dll",  SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegCreateKeyEx")]
-    public static extern UInt32 RegCreateKeyEx(UIntPtr hKey, string strSubKey, UInt32 ulReserved, string oClass, UInt32 uOptions, UInt32 uSamDesired, IntPtr oSec, out UIntPtr phkResult, IntPtr phkResult2);
+    public static extern UInt32 RegCreateKeyEx(UIntPtr hKey, string strSubKey, UInt32 ulReserved, string oClass, UInt32 uOptions, UInt32 uSamDesired, IntPtr oSec, out UIntPtr phkResult, IntPtr lpdwDisposition);
     //Windows 2000/XP/2003/Vista/Windows 7 定义:
     //LONG RegCreateKeyEx(
     //  __in          HKEY hKey,
@@ -150,7 +150,7 @@ class ClFuncs
     //  __out         LPDWORD lpdwDisposition
     //);
     [DllImport("Advapi32.dll", SetLastError = true,CharSet = CharSet.Auto,EntryPoint="RegCreateKeyEx")]
-    public static extern UInt32 RegCreateKeyEx(UInt32 hKey, string strSubKey, UInt32 ulReserved, string oClass, UInt32 uOptions, UInt32 uSamDesired, IntPtr oSec, out UIntPtr phkResult, out UInt32 phkResult2);
+    public static extern UInt32 RegCreateKeyEx(UInt32 hKey, string strSubKey, UInt32 ulReserved, string oClass, UInt32 uOptions, UInt32 uSamDesired, IntPtr oSec, out UIntPtr phkResult, out UInt32 lpdwDisposition);
     /// <summary>
     /// Closes a handle from the open or create calls here.
     /// </summary>
