@@ -111,10 +111,7 @@ namespace IISConfig
             }
 
             // 获取所有的mime映射
-            PropertyValueCollection theMimeMapping;
-            {
-                theMimeMapping = vd.Properties["MimeMap"];
-            }
+            PropertyValueCollection theMimeMapping = vd.Properties["MimeMap"];
 
             {
                 // 删除已有的
